@@ -36,10 +36,11 @@ namespace AddParserSection
 
 		private static bool FindFileName(ref string fileName)
 		{
+			Microsoft.Win32.RegistryKey aspNetKey = null;
+			Microsoft.Win32.RegistryKey aspNetVerKey = null;
 			try
 			{
 				// open HKLM\SOFTWARE\Microsoft\ASP.NET
-				Microsoft.Win32.RegistryKey aspNetKey;
 				aspNetKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\ASP.NET");
 
 				// get its RootVer value
@@ -74,7 +75,6 @@ namespace AddParserSection
 				}
 
 				// open ASP.NET subkey with version number
-				Microsoft.Win32.RegistryKey aspNetVerKey;
 				aspNetVerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\ASP.NET\\" + strVer);
 
 				// open Path value
@@ -95,6 +95,17 @@ namespace AddParserSection
 			{
 				return false;
 			}
+			finally
+			{
+				if (aspNetKey != null)
+				{
+					aspNetKey.Close();
+				}
+				if (aspNetVerKey != null)
+				{
+					aspNetVerKey.Close();
+				}
+			}
 
 			return true;
 
@@ -110,12 +121,14 @@ namespace AddParserSection
 			if (!ParseCommandLine(args, ref uninstall))
 			{
 				System.Console.WriteLine("AddParserSection [-u (uninstall)]");
+				Environment.ExitCode = 1;
 				return;
 			}
 
 			if (!FindFileName(ref fileName))
 			{
 				System.Console.WriteLine("Can't fine machine.config file. Make sure ASP.NET is installed.");
+				Environment.ExitCode = 1;
 				return;
 			}
 
@@ -175,9 +188,10 @@ namespace AddParserSection
 					throw new Exception("File doesn't seem to be a valid machine.config");
 				}
 			}
-			catch
+			catch (Exception e)
 			{
-				System.Console.WriteLine("Error processing file " + fileName);
+				System.Console.WriteLine("Error processing file " + fileName + ": " + e.Message);
+				Environment.ExitCode = 1;
 			}
 
 		}
