@@ -47,7 +47,7 @@ namespace AddParserSection
 				string rootVer;
 				int nLastDot;
 				string searchString;
-				rootVer = (string)(aspNetKey.GetValue("RootVer"));
+				rootVer = (string)aspNetKey.GetValue("RootVer");
 				nLastDot = rootVer.LastIndexOf('.');
 				// Assumes RootVer has at least one dot; with none, LastIndexOf gives -1, Remove
 				// throws, and the catch turns it into a not-found result. Example: "1.1.4322.0"
@@ -79,13 +79,13 @@ namespace AddParserSection
 
 				// open Path value
 				string path;
-				path = (string)(aspNetVerKey.GetValue("Path"));
+				path = (string)aspNetVerKey.GetValue("Path");
 
 				fileName = path + "\\CONFIG\\machine.config";
 
 				// A read-only machine.config is refused up front so the later Save cannot fail
 				// after the document was edited in memory.
-				if (!(System.IO.File.Exists(fileName)) || (((int)System.IO.File.GetAttributes(fileName)) & (int)System.IO.FileAttributes.ReadOnly) != 0)
+				if (!System.IO.File.Exists(fileName) || (System.IO.File.GetAttributes(fileName) & System.IO.FileAttributes.ReadOnly) != 0)
 				{
 					throw new Exception("File " +fileName + " doesn't exist or is read-only");
 				}
