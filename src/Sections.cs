@@ -55,12 +55,10 @@ namespace AddParserSection
 				searchString = rootVer.Remove(nLastDot, rootVer.Length - nLastDot); // remove fthe last section, build number
 
 				// find subkey with this root!
-				string[] subKeys;
 				string strVer = null;
-				subKeys = aspNetKey.GetSubKeyNames();
 				// Takes the first subkey that starts with the trimmed version, so when several
 				// builds share that prefix, registry enumeration order decides.
-				foreach (string subKey in subKeys)
+				foreach (string subKey in aspNetKey.GetSubKeyNames())
 				{
 					if (subKey.StartsWith(searchString))
 					{
@@ -78,10 +76,7 @@ namespace AddParserSection
 				aspNetVerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\ASP.NET\\" + strVer);
 
 				// open Path value
-				string path;
-				path = (string)aspNetVerKey.GetValue("Path");
-
-				fileName = path + "\\CONFIG\\machine.config";
+				fileName = (string)aspNetVerKey.GetValue("Path") + "\\CONFIG\\machine.config";
 
 				// A read-only machine.config is refused up front so the later Save cannot fail
 				// after the document was edited in memory.
