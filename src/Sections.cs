@@ -52,7 +52,7 @@ namespace AddParserSection
 				// Assumes RootVer has at least one dot; with none, LastIndexOf gives -1, Remove
 				// throws, and the catch turns it into a not-found result. Example: "1.1.4322.0"
 				// gives "1.1.4322".
-				searchString = rootVer.Remove(nLastDot, rootVer.Length - nLastDot); // remove fthe last section, build number
+				searchString = rootVer.Remove(nLastDot, rootVer.Length - nLastDot); // remove the last section, build number
 
 				// find subkey with this root!
 				string strVer = null;
